@@ -104,6 +104,8 @@ namespace InverseKinematics
         {
             anglesStartPosition = DenseMatrix.OfArray(new double[,]
             {{alfa, beta, gama, delta }});
+            startPoint = anglesStartPosition;
+            startPointSave = anglesStartPosition;
         }
         public Matrix<double> AnglesStartPosition
         {
