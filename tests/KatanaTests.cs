@@ -10,6 +10,14 @@ namespace Tests
     public class KatanaTests
     {
         [Fact]
+        public void ConnectsWithLimitsAndCalibrates()
+        {
+            var kcn = new KatanaControlNet(3, 40, 30, 2);
+            kcn.CalibrateAsync().Wait();
+            Assert.Equal(6, kcn.GetNumberOfMotors());
+        }
+
+        [Fact]
         public void JointMovesSetTheEncoders()
         {
             var kcn = new KatanaControlNet(1, 55, 55, 1);
@@ -32,6 +40,16 @@ namespace Tests
             kcn.MoveRobotLinearTo(120, 10, 180, 0.4, 0.5, 0.6, true);
             kcn.GetCoordinates(out x, out y, out z, out phi, out theta, out psi);
             Assert.Equal(new[] { 120, 10, 180, 0.4, 0.5, 0.6 }, new[] { x, y, z, phi, theta, psi });
+        }
+
+        [Fact]
+        public void GripperCommandsAndSensorRead()
+        {
+            var kcn = new KatanaControlNet();
+            kcn.OpenGripper();
+            kcn.CloseGripper(true, 100);
+            kcn.OpenGripper(true, 100);
+            Assert.Equal(0, kcn.getGripperData(7));
         }
 
         [Fact]
