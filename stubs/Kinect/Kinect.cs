@@ -12,14 +12,12 @@ namespace Microsoft.Kinect
     [Flags]
     public enum FrameSourceTypes : uint
     {
-        None = 0,
         Color = 1,
         Body = 32
     }
 
     public enum ColorImageFormat
     {
-        None = 0,
         Bgra = 3
     }
 
@@ -53,7 +51,6 @@ namespace Microsoft.Kinect
 
     public struct Joint
     {
-        public JointType JointType;
         public CameraSpacePoint Position;
         public TrackingState TrackingState;
     }

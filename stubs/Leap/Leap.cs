@@ -18,7 +18,6 @@ namespace Leap
     {
         public enum PolicyFlag
         {
-            POLICY_DEFAULT = 0,
             POLICY_BACKGROUND_FRAMES = 1
         }
 
