@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Katana;
 using KatanaControl;
 using Xunit;
@@ -10,10 +11,10 @@ namespace Tests
     public class KatanaTests
     {
         [Fact]
-        public void ConnectsWithLimitsAndCalibrates()
+        public async Task ConnectsWithLimitsAndCalibrates()
         {
             var kcn = new KatanaControlNet(3, 40, 30, 2);
-            kcn.CalibrateAsync().Wait();
+            await kcn.CalibrateAsync();
             Assert.Equal(6, kcn.GetNumberOfMotors());
         }
 
