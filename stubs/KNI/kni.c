@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Katana arm and its native KNI driver, which can't be had here.
  * It exports the functions that control/NativeMethods.cs declares and simulates one
- * six-motor arm a call to CLMBase_Create: one encoder count per motor, moves that finish at
+ * six-motor arm for each call to CLMBase_Create: one encoder count per motor, moves that finish at
  * once, a Cartesian pose that the position read returns, and sensors that read 0. Each
  * command prints one line naming it and its arguments. On the real arm the vendor's KNI
  * library, exporting these functions, takes its place.
