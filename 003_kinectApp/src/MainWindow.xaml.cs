@@ -272,6 +272,7 @@ namespace kinectApp
                     tblStatus.Text = "Status: calibrating";
                     tblHint.Text = "Please wait for Katana calibration.";
                     wrpHint.Visibility = Visibility.Visible;
+                    await kcn.CalibrateAsync();
                     katanaInterface.moveToDefPos();
                     calibrationTimer.Start();
                 }
