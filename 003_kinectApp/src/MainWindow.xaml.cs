@@ -94,6 +94,8 @@ namespace kinectApp
 
         private bool gripperClosing = false;
 
+        private bool katanaMoving = false;
+
         public MainWindow()
         {
             InitializeComponent();
@@ -449,8 +451,14 @@ namespace kinectApp
                     // progress so both commands never overlap.
                     if (gripperClosed && !gripperClosing)
                     {
-                        kcn.MoveMotorToEnc(5, maxGripper, false);
-                        gripperClosed = false;
+                        try
+                        {
+                            kcn.MoveMotorToEnc(5, maxGripper, false);
+                            gripperClosed = false;
+                        }
+                        catch (System.Runtime.InteropServices.SEHException)
+                        {
+                        }
                     }
                 }
             }
@@ -468,11 +476,11 @@ namespace kinectApp
                 return;
             }
             int step = 0;
-            // The gripper is sent toward minGripper, and the loop below polls until any of force
-            // channels 7, 6 or 14 reaches forceGripperLimit, or the encoder reaches minGripper.
-            kcn.MoveMotorToEnc(5, minGripper, false);
             try
             {
+                // The gripper is sent toward minGripper, and the loop below polls until any of force
+                // channels 7, 6 or 14 reaches forceGripperLimit, or the encoder reaches minGripper.
+                kcn.MoveMotorToEnc(5, minGripper, false);
                 while (kcn.getGripperData(7) < forceGripperLimit && kcn.getGripperData(6) < forceGripperLimit && kcn.getGripperData(14) < forceGripperLimit)
                 {
                     try
@@ -1161,18 +1169,21 @@ namespace kinectApp
                 }
                 // The arm follows the hand only while no hand is over the Leap sensor. Gripper use
                 // and arm motion therefore do not overlap.
-                if (manipulationStopped == false && katanaMoveCounter && (!leapHandPresent))
+                if (manipulationStopped == false && katanaMoveCounter && (!leapHandPresent) && !katanaMoving)
                 {
                     try
                     {
-                        // Each command runs on its own thread so the UI frame handler is not held
-                        // up while the arm moves. Errors are only logged, and a later frame simply
+                        // Each command runs on its own background thread so the UI frame handler
+                        // is not held up while the arm moves. katanaMoving skips new commands until
+                        // it ends, and the thread sends this frame's angles even if a later frame
+                        // replaces angleMatrix. Errors are only logged, and a later frame simply
                         // sends new angles.
+                        Matrix<double> angles = angleMatrix;
                         ThreadStart call = () =>
                         {
                             try
                             {
-                                katanaInterface.moveMotorsToPos(angleMatrix[0, 0], angleMatrix[0, 1], angleMatrix[0, 2], angleMatrix[0, 3], 2);
+                                katanaInterface.moveMotorsToPos(angles[0, 0], angles[0, 1], angles[0, 2], angles[0, 3], 2);
                             }
                             catch (System.Runtime.InteropServices.SEHException)
                             {
@@ -1181,8 +1192,14 @@ namespace kinectApp
                             {
                                 Console.WriteLine("Can't rotate motor to given angle");
                             }
+                            finally
+                            {
+                                katanaMoving = false;
+                            }
                         };
                         Thread background = new Thread(call);
+                        background.IsBackground = true;
+                        katanaMoving = true;
                         background.Start();
                     }
                     catch (Exception)
