@@ -34,7 +34,7 @@ namespace kinectApp
         private IList<Body> bodies = null;
 
         //LEAP
-        private Controller leapController = new Controller();
+        private Controller leapController;
         private LeapEventListener leapListener;
         private bool isClosing = false;
         private float grabStrength = 0f;
@@ -179,6 +179,7 @@ namespace kinectApp
             if (frame.Hands.Count > 0)
             {
                 HandList hands = frame.Hands;
+                leapHandPresent = false;
 
                 // The gripper is controlled by the hand that is not steering. When the right hand
                 // steers, the Leap hand is read from the leftmost hand.
@@ -377,6 +378,10 @@ namespace kinectApp
                                 updateFocusedBody(body);
                                 changeFocusedBody(body);
                                 Drawing.DrawBody(trackingCanvas, body, focusedBody, kinectSensor.CoordinateMapper, useRightHand);
+                            }
+                            else
+                            {
+                                updateGestureDetector(bodyIndex, 0);
                             }
                         }
                     }
@@ -1167,8 +1172,8 @@ namespace kinectApp
                 {
                     Console.WriteLine("Out of manipulator range");
                 }
-                // The arm follows the hand only while no hand is over the Leap sensor. Gripper use
-                // and arm motion therefore do not overlap.
+                // The arm follows the hand only while the gripper hand is not over the Leap sensor.
+                // Gripper use and arm motion therefore do not overlap.
                 if (manipulationStopped == false && katanaMoveCounter && (!leapHandPresent) && !katanaMoving)
                 {
                     try
