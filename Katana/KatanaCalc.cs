@@ -4,7 +4,6 @@ using MathNet.Numerics;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
 using System;
-using InverseKinematics;
 
 namespace Katana
 {
@@ -31,10 +30,10 @@ namespace Katana
         {
             // roundDigits is a double truncated to int, so 2.9 rounds to two digits; a negative
             // count makes Math.Round throw.
-            kcn.MoveMotorTo(0, Math.Round(alfa + Convert.ToDouble(Math.PI), (int)roundDigits), false);
+            kcn.MoveMotorTo(0, Math.Round(alfa + Math.PI, (int)roundDigits), false);
             kcn.MoveMotorTo(1, Math.Round(beta, (int)roundDigits), false);
-            kcn.MoveMotorTo(2, Math.Round(gama+ Convert.ToDouble(Math.PI), (int)roundDigits), false);
-            kcn.MoveMotorTo(3, Math.Round(Convert.ToDouble(Math.PI)-delta, (int)roundDigits), false);
+            kcn.MoveMotorTo(2, Math.Round(gama+ Math.PI, (int)roundDigits), false);
+            kcn.MoveMotorTo(3, Math.Round(Math.PI-delta, (int)roundDigits), false);
         }
         
         /// <summary>
@@ -88,15 +87,15 @@ namespace Katana
                 case 1:
                     // Example: 0 rad gives -20200, matching the offset EnkoderToRad adds for motor
                     // 0.
-                    return (int)(rad * 8653.472374803523E+0 - 2.02E+4D);
+                    return (int)(rad * 8653.472374803523 - 20200);
                 case 2:
-                    return (int)(-rad * 41225.8008507683E+0 + 6.3976E+4D);
+                    return (int)(-rad * 41225.8008507683 + 63976);
                 case 3:
-                    return (int)(-rad * 19037.90837445336E+0 + 5.0408E+4D);
+                    return (int)(-rad * 19037.90837445336 + 50408);
                 case 4:
-                    return (int)(rad * 13096.303875175854E+0 - 2.02E+4D);
+                    return (int)(rad * 13096.303875175854 - 20200);
                 case 5:
-                    return (int)(rad * 8730.794809269648E+0 - 2.02E+4D);
+                    return (int)(rad * 8730.794809269648 - 20200);
                 default:
                     Console.WriteLine("Neplatne cislo motoru");
                     return int.MaxValue;

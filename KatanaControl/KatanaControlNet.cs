@@ -156,15 +156,15 @@ namespace KatanaControl
             switch (numberOfMotor)
             {
                 case 1:
-                    return (int)(rad * 8653.472374803523E+0 - 2.02E+4D);
+                    return (int)(rad * 8653.472374803523 - 20200);
                 case 2:
-                    return (int)(-rad * 41225.8008507683E+0 + 6.3976E+4D);
+                    return (int)(-rad * 41225.8008507683 + 63976);
                 case 3:
-                    return (int)(-rad * 19037.90837445336E+0 + 5.0408E+4D);
+                    return (int)(-rad * 19037.90837445336 + 50408);
                 case 4:
-                    return (int)(rad * 13096.303875175854E+0 - 2.02E+4D);
+                    return (int)(rad * 13096.303875175854 - 20200);
                 case 5:
-                    return (int)(rad * 8730.794809269648E+0 - 2.02E+4D);
+                    return (int)(rad * 8730.794809269648 - 20200);
                 default:
                     Console.WriteLine("Neplatne cislo motoru");
                     return int.MaxValue;
