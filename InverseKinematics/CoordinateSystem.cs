@@ -26,8 +26,7 @@ namespace InverseKinematics
 
         public static Matrix<double> GetXRotMat(double degree)
         {
-            // Degrees to radians, equal to pi/180.
-            double rad = 0.017453292519943295 * degree;
+            double rad = Math.PI / 180 * degree;
             Matrix<double> m = DenseMatrix.OfArray(new double[,] 
                 {{1, 0, 0, 0},
 	            {0, Math.Cos(rad), -Math.Sin(rad), 0},
@@ -37,7 +36,7 @@ namespace InverseKinematics
         }
         public static Matrix<double> GetYRotMat(double degree)
         {
-            double rad = 0.017453292519943295 * degree;
+            double rad = Math.PI / 180 * degree;
             Matrix<double> m = DenseMatrix.OfArray(new double[,] {
 	            {Math.Cos(rad),    0,  Math.Sin(rad), 0},
 	            {0,                1,  0, 			0},
@@ -48,7 +47,7 @@ namespace InverseKinematics
 
         public static Matrix<double> GetZRotMat(double degree)
         {
-            double rad = 0.017453292519943295 * degree;
+            double rad = Math.PI / 180 * degree;
             Matrix<double> m = DenseMatrix.OfArray(new double[,] {
 	            {Math.Cos(rad), -Math.Sin(rad), 0, 0},
 	            {Math.Sin(rad),  Math.Cos(rad), 0, 0},

@@ -129,7 +129,7 @@ namespace InverseKinematics
 
             //uvodni pozice natvrdo
             anglesStartPosition = DenseMatrix.OfArray(new double[,] 
-                {{ 0, Math.PI/2, -0.7853981633974483, -0.7853981633974483 }});
+                {{ 0, Math.PI/2, -Math.PI/4, -Math.PI/4 }});
             // Both fields share one matrix instance; they only diverge once a solve succeeds and
             // reassigns them.
             startPoint = anglesStartPosition;
@@ -224,7 +224,7 @@ namespace InverseKinematics
             // Builds the tool-frame Jacobian by walking from the tool back to the base; the order
             // matters because Tn must already include every outer link.
             Matrix<double> J, Tn, mat0, mat3;
-            J = DenseMatrix.Create(6, (int)Dof, 0);
+            J = DenseMatrix.Create(6, Dof, 0);
             Tn = Tool;
             for (int i = Dof - 1; i >= 0; i--)
             {
@@ -317,10 +317,9 @@ namespace InverseKinematics
                      z}
                 });
             //prevod ze souradneho sytemu kinectu do katany, jde pouze o otocene osy kinectu
-            Matrix<double> koune = this.kinectStartCoordinate;
             // Input is in Kinect coordinates relative to kinectStartCoordinate; the height check
             // needs the result in arm coordinates.
-            Matrix<double> katana = CoordinateSystem.KinectToKatana(koune, kinectCoordinate);
+            Matrix<double> katana = CoordinateSystem.KinectToKatana(this.kinectStartCoordinate, kinectCoordinate);
             //Kontrola minimalni velikosti ruky MIN=-0.24
             if (katana[0,2] < minHeight)
             {
