@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.Windows.Media;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
@@ -461,7 +460,7 @@ namespace kinectApp
                             kcn.MoveMotorToEnc(5, maxGripper, false);
                             gripperClosed = false;
                         }
-                        catch (System.Runtime.InteropServices.SEHException)
+                        catch (SEHException)
                         {
                         }
                     }
@@ -495,13 +494,13 @@ namespace kinectApp
                             break;
                         }
                     }
-                    catch (System.Runtime.InteropServices.SEHException)
+                    catch (SEHException)
                     {
                     }
                     step++;
                 }
             }
-            catch (System.Runtime.InteropServices.SEHException)
+            catch (SEHException)
             {
             }
             // The motor is commanded to its current encoder value so the gripper holds where it
@@ -511,7 +510,7 @@ namespace kinectApp
             {
                 kcn.MoveMotorToEnc(5, kcn.GetMotorEncoders(5), false);
             }
-            catch (System.Runtime.InteropServices.SEHException)
+            catch (SEHException)
             {
             }
         }
@@ -1067,11 +1066,11 @@ namespace kinectApp
             timer.Interval = new TimeSpan(0, 0, 2);
             timer.Tick += (sender, args) =>
             {
-                gripperEncoderValue = InverseKinematics.KatanaInversKinematics.MaxGripper - 1;
+                gripperEncoderValue = KatanaInversKinematics.MaxGripper - 1;
                 // Hand positions are mapped relative to katanaStartPoint. On resume this is still
                 // the point captured during the last start, because only the stopped handler
                 // updates it.
-                katanaInvKin = new InverseKinematics.KatanaInversKinematics(katanaStartPoint.X, katanaStartPoint.Y, katanaStartPoint.Z);
+                katanaInvKin = new KatanaInversKinematics(katanaStartPoint.X, katanaStartPoint.Y, katanaStartPoint.Z);
                 Console.WriteLine("manipulation started");
                 System.Media.SystemSounds.Asterisk.Play();
                 manipulationStopped = false;
@@ -1166,7 +1165,7 @@ namespace kinectApp
                 {
                     // If Ikine throws, angleMatrix keeps the angles from the last successful
                     // solve, and those are what get sent below.
-                    angleMatrix = katanaInvKin.Ikine(Convert.ToDouble(x), Convert.ToDouble(y), Convert.ToDouble(z));
+                    angleMatrix = katanaInvKin.Ikine(x, y, z);
                 }
                 catch (Exception)
                 {
@@ -1190,7 +1189,7 @@ namespace kinectApp
                             {
                                 katanaInterface.moveMotorsToPos(angles[0, 0], angles[0, 1], angles[0, 2], angles[0, 3], 2);
                             }
-                            catch (System.Runtime.InteropServices.SEHException)
+                            catch (SEHException)
                             {
                             }
                             catch (Exception)
